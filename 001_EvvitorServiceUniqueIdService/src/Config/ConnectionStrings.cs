@@ -1,0 +1,6 @@
+namespace Evvitor.Service.UniqueIdService.Config {
+    public class ConnectionStrings {
+        public string ServiceConnection { get; set; }
+        public string AdminConnection { get; set; }
+    }
+}

@@ -1,0 +1,28 @@
+namespace Evvitor.Service.SearchProxy.Evrolix.Models
+{
+    /// <summary>
+    /// Search Query Object.
+    /// </summary>
+    public class SearchQuery
+    {
+        /// <summary>
+        /// Represents lcid field.
+        /// </summary>
+        public int Lcid { get; set; }
+
+        /// <summary>
+        /// Represents scope field.
+        /// </summary>
+        public string Scope { get; set; }
+
+        /// <summary>
+        /// Represents SearchTerm field.
+        /// </summary>
+        public string SearchTerm { get; set; }
+
+        /// <summary>
+        /// Represents TanentKey field.
+        /// </summary>
+        public string TenantKey { get; set; }
+    }
+}

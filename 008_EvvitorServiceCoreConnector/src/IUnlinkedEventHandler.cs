@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using Microsoft.Extensions.Primitives;
+using Evvitor.Service.Core.Events;
+using Evvitor.Service.Core.EvvitorApi;
+
+namespace Evvitor.Service.Core.Connector
+{
+    /// <summary>
+    /// Handles system unlinked events; receives the request headers alongside the event.
+    /// </summary>
+    public interface IUnlinkedEventHandler
+    {
+        OperationResult HandleEvent(ExternalSystemEvent unlinkedEvent, IDictionary<string, StringValues> headers);
+    }
+}

@@ -1,0 +1,37 @@
+using System.Net;
+using Microsoft.AspNetCore.Mvc;
+using Evvitor.Service.Core.EvvitorApi;
+
+namespace Evvitor.Service.Core.Connector
+{
+    /// <summary>
+    /// Maps an OperationResult to an HTTP response carrying the result as its body.
+    /// </summary>
+    public static class OperationResultUtility
+    {
+        public static ObjectResult GetObjectResult(this OperationResult operationResult)
+        {
+            return new ObjectResult(operationResult)
+            {
+                StatusCode = (int) GetHttpStatusCode()
+            };
+
+            HttpStatusCode GetHttpStatusCode()
+            {
+                switch (operationResult.Type)
+                {
+                    // Success and Unexpected_Error both map to 202 Accepted, so a handler's
+                    // unexpected error is not reported as a failure status.
+                    case OperationResult.OperationResultType.Success:
+                    case OperationResult.OperationResultType.Unexpected_Error:
+                        return HttpStatusCode.Accepted;
+                    // Authentication_Failed becomes 401; every other type becomes 500.
+                    case OperationResult.OperationResultType.Authentication_Failed:
+                        return HttpStatusCode.Unauthorized;
+                    default:
+                        return HttpStatusCode.InternalServerError;
+                }
+            }
+        }
+    }
+}
