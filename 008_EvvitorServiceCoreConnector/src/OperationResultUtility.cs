@@ -20,9 +20,12 @@ namespace Evvitor.Service.Core.Connector
             {
                 switch (operationResult.Type)
                 {
-                    // Success and Unexpected_Error both map to 202 Accepted, so a handler's
-                    // unexpected error is not reported as a failure status.
+                    // Success, CallBackRedirect and ack (a handled event) and Unexpected_Error
+                    // map to 202 Accepted, so a handler's unexpected error is not reported as a
+                    // failure status.
                     case OperationResult.OperationResultType.Success:
+                    case OperationResult.OperationResultType.CallBackRedirect:
+                    case OperationResult.OperationResultType.ack:
                     case OperationResult.OperationResultType.Unexpected_Error:
                         return HttpStatusCode.Accepted;
                     // Authentication_Failed becomes 401; every other type becomes 500.

@@ -4,7 +4,7 @@ using Refit;
 using Serilog;
 using Evvitor.Service.Core.ConfigStore;
 using Evvitor.Service.EvrolixApi;
-using Evvitor.Service.EvrolixApi.Body;
+using static Evvitor.Service.EvrolixApi.Body;
 using Evvitor.Service.EvrolixApi.Services;
 using Evvitor.Service.SearchProxy.Evrolix.Constants;
 using Evvitor.Service.SearchProxy.Evrolix.Models;

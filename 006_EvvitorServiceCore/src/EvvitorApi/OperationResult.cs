@@ -36,7 +36,18 @@ namespace Evvitor.Service.Core.EvvitorApi
             /// Fixed at 10, apart from the 0 to 3 sequence, so its numeric value must not shift
             /// when members are added.
             /// </summary>
-            UnAuthorized = 10
+            UnAuthorized = 10,
+            Unexpected_Error,
+            Authentication_Failed,
+            /// <summary>
+            /// The event was handled; the platform may call back.
+            /// </summary>
+            CallBackRedirect,
+            /// <summary>
+            /// The event was handled (acknowledged).
+            /// </summary>
+            ack,
+            error
         }
     }
 }

@@ -1,0 +1,6 @@
+namespace Evvitor.Service.Core.Data
+{
+    public class ElementContentProperties
+    {
+    }
+}

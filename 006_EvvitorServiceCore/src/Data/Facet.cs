@@ -1,0 +1,7 @@
+namespace Evvitor.Service.Core.Data
+{
+    public class Facet
+    {
+        public string Name { get; set; }
+    }
+}
