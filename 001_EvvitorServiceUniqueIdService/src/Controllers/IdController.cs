@@ -16,7 +16,7 @@ namespace Evvitor.Service.UniqueIdService.Controllers {
         public ActionResult<IUniqueIdResult> CreateId(string token, string prefix, Guid requestId) {
             if (_provider.TryGetSubscriber(token, out Guid subscriber))
                 return Ok(_provider.GetId(subscriber, prefix, requestId));
-            return Forbid();
+            return StatusCode(403);
         }
     }
 }

@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
+using Newtonsoft.Json.Linq;
+using SqlServerStandIn;
+using Xunit;
+
+namespace Evvitor.Service.Tests
+{
+    [CollectionDefinition("stand-ins")]
+    public class StandInsCollection : ICollectionFixture<StandIns>
+    {
+    }
+
+    /// <summary>
+    /// Starts the SQL Server stand-in once, on the port the services' appsettings.json name, and
+    /// hosts the services through their own Startup and settings.
+    /// </summary>
+    public sealed class StandIns : IDisposable
+    {
+        public static readonly string Root = FindRoot(AppContext.BaseDirectory);
+
+        private readonly string _database = Path.Combine(Path.GetTempPath(), $"sqlserver-standin-{Guid.NewGuid():N}.db");
+        private readonly TdsServer _sqlServer;
+
+        public StandIns()
+        {
+            var logins = JObject.Parse(File.ReadAllText(Path.Combine(Root, "stubs", "SqlServer", "sqlserver.json")))["Logins"].ToObject<Dictionary<string, string>>();
+            _sqlServer = new TdsServer(14330, _database, logins);
+            _sqlServer.Start();
+        }
+
+        /// <summary>
+        /// The appsettings.json of a part, as its program reads it.
+        /// </summary>
+        public static IConfiguration Settings(string part) =>
+            new ConfigurationBuilder().AddJsonFile(Path.Combine(Root, part, "src", "appsettings.json")).Build();
+
+        public static TestServer Host<TStartup>(string part) where TStartup : class =>
+            new TestServer(new WebHostBuilder()
+                .ConfigureAppConfiguration(x => x.AddConfiguration(Settings(part)))
+                .UseStartup<TStartup>());
+
+        public void Dispose()
+        {
+            _sqlServer.Dispose();
+            File.Delete(_database);
+        }
+
+        private static string FindRoot(string folder) =>
+            File.Exists(Path.Combine(folder, "Backend.slnx")) ? folder : FindRoot(Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar)));
+    }
+}
