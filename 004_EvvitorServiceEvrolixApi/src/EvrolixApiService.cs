@@ -29,6 +29,8 @@ namespace Evvitor.Service.EvrolixApi
                 apiUrl,
                 new RefitSettings
                 {
+                    // The Evrolix types carry Json.NET attributes and constructors.
+                    ContentSerializer = new NewtonsoftJsonContentSerializer(),
                     HttpMessageHandlerFactory = () =>
                     {
                         // A new handler per client; the key and certificate are captured and
@@ -50,6 +52,7 @@ namespace Evvitor.Service.EvrolixApi
                 apiUrl,
                 new RefitSettings
                 {
+                    ContentSerializer = new NewtonsoftJsonContentSerializer(),
                     HttpMessageHandlerFactory = () =>
                     {
                         // Same handler setup as the converter client, so all three services share
@@ -71,6 +74,7 @@ namespace Evvitor.Service.EvrolixApi
                 apiUrl,
                 new RefitSettings
                 {
+                    ContentSerializer = new NewtonsoftJsonContentSerializer(),
                     HttpMessageHandlerFactory = () =>
                     {
                         // The optional dump action sees each request after its URL has been

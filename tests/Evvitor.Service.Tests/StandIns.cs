@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
@@ -16,14 +17,17 @@ namespace Evvitor.Service.Tests
     }
 
     /// <summary>
-    /// Starts the SQL Server stand-in once, on the port the services' appsettings.json name, and
-    /// hosts the services through their own Startup and settings.
+    /// Starts the SQL Server and Evrolix stand-ins once, on the ports the services'
+    /// appsettings.json name, and hosts the services through their own Startup and settings.
     /// </summary>
     public sealed class StandIns : IDisposable
     {
+        public const string EvrolixUrl = "http://127.0.0.1:5320/";
+
         public static readonly string Root = FindRoot(AppContext.BaseDirectory);
 
         private readonly string _database = Path.Combine(Path.GetTempPath(), $"sqlserver-standin-{Guid.NewGuid():N}.db");
+        private readonly WebApplication _evrolix;
         private readonly TdsServer _sqlServer;
 
         public StandIns()
@@ -31,6 +35,8 @@ namespace Evvitor.Service.Tests
             var logins = JObject.Parse(File.ReadAllText(Path.Combine(Root, "stubs", "SqlServer", "sqlserver.json")))["Logins"].ToObject<Dictionary<string, string>>();
             _sqlServer = new TdsServer(14330, _database, logins);
             _sqlServer.Start();
+            _evrolix = EvrolixStandIn.Program.Build(new[] { "--port", "5320" });
+            _evrolix.StartAsync().Wait();
         }
 
         /// <summary>
@@ -46,6 +52,7 @@ namespace Evvitor.Service.Tests
 
         public void Dispose()
         {
+            _evrolix.StopAsync().Wait();
             _sqlServer.Dispose();
             File.Delete(_database);
         }
