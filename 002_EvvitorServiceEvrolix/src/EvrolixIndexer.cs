@@ -13,7 +13,7 @@ using Evvitor.Service.Core.Data;
 using Evvitor.Service.Evrolix.Crawler;
 using Evvitor.Service.Evrolix.EvvitorConnection;
 using Evvitor.Service.EvrolixApi;
-using Evvitor.Service.EvrolixApi.Body;
+using static Evvitor.Service.EvrolixApi.Body;
 using Evvitor.Service.EvrolixApi.Services;
 
 namespace Evvitor.Service.Evrolix

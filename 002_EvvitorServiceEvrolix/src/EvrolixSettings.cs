@@ -27,8 +27,18 @@ namespace Evvitor.Service.Evrolix
 		[EvvitorExternalSystemCustomType]
 		public Uri EvrolixConverterUrl { get; private set; }
 
+		/// <summary>
+		/// Named as the configuration key of the result page size (EvrolixIndexer.Factory).
+		/// </summary>
+		public int EvrolixDefaultResultListSize { get; }
+
 		[EvvitorExternalSystemCustomType]
 		public Uri EvrolixIndexUrl { get; private set; }
+
+		/// <summary>
+		/// Named as the configuration key of the index name (EvrolixIndexer.Factory).
+		/// </summary>
+		public string EvrolixIndexName { get; }
 
 		[EvvitorExternalSystemCustomType("EvrolixLicensekey")]
 		public string EvrolixLicenseKey { get; private set; }

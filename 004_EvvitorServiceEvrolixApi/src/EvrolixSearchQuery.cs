@@ -304,10 +304,15 @@ namespace Evvitor.Service.EvrolixApi
         {
             var builder = new StringBuilder();
 
-            // Scope and tenant are always required, so results never cross tenants.
-            _ = builder.Append("_str.scope").Append(":").Append(_scope)
-                .Append(" AND ")
-                .Append("_raw.tenantId").Append(":").Append(_tenantId);
+            // The tenant is always required, so results never cross tenants. The scope is
+            // required too, except for None, which matches documents of every scope.
+            if (_scope != EvrolixSearchQueryScopes.None)
+            {
+                _ = builder.Append("_str.scope").Append(":").Append(_scope)
+                    .Append(" AND ");
+            }
+
+            _ = builder.Append("_raw.tenantId").Append(":").Append(_tenantId);
 
             filterQueries = new string[] {
                 "filter.query.scope", $"_str.scope:{_scope}",

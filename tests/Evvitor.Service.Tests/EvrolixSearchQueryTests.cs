@@ -26,10 +26,12 @@ namespace Evvitor.Service.Tests
         }
 
         [Fact]
-        public void WithoutTermsEverythingMatchesAndARawQueryIsKept()
+        public void WithoutTermsEverythingMatchesAndScopeNoneFiltersByTenantOnly()
         {
             Assert.Equal("*", new EvrolixSearchQuery(Tenant).SearchQuery);
-            Assert.Equal("(_raw.containerId:x)", new EvrolixSearchQuery(Tenant, additionalRawQuery: "_raw.containerId:x").SearchQuery);
+            var query = new EvrolixSearchQuery(Tenant, EvrolixSearchQueryScopes.None, additionalRawQuery: "_raw.containerId:x");
+            Assert.Equal("(_raw.containerId:x)", query.SearchQuery);
+            Assert.Contains("'filter.query', '_raw.tenantId:11111111-2222-3333-4444-555555555555',", query.KeyValueParameters);
         }
     }
 }

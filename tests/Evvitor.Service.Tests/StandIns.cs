@@ -17,17 +17,20 @@ namespace Evvitor.Service.Tests
     }
 
     /// <summary>
-    /// Starts the SQL Server and Evrolix stand-ins once, on the ports the services'
+    /// Starts the SQL Server, Evvitor and Evrolix stand-ins once, on the ports the services'
     /// appsettings.json name, and hosts the services through their own Startup and settings.
     /// </summary>
     public sealed class StandIns : IDisposable
     {
         public const string EvrolixUrl = "http://127.0.0.1:5320/";
+        public const string EvvitorUrl = "http://127.0.0.1:5310/";
+        public const string EvvitorToken = "evvitor-standin-token";
 
         public static readonly string Root = FindRoot(AppContext.BaseDirectory);
 
         private readonly string _database = Path.Combine(Path.GetTempPath(), $"sqlserver-standin-{Guid.NewGuid():N}.db");
         private readonly WebApplication _evrolix;
+        private readonly WebApplication _evvitor;
         private readonly TdsServer _sqlServer;
 
         public StandIns()
@@ -37,6 +40,8 @@ namespace Evvitor.Service.Tests
             _sqlServer.Start();
             _evrolix = EvrolixStandIn.Program.Build(new[] { "--port", "5320" });
             _evrolix.StartAsync().Wait();
+            _evvitor = EvvitorStandIn.Program.Build(new[] { "--port", "5310", "--data", Path.Combine(Root, "stubs", "Evvitor", "data") });
+            _evvitor.StartAsync().Wait();
         }
 
         /// <summary>
@@ -52,6 +57,7 @@ namespace Evvitor.Service.Tests
 
         public void Dispose()
         {
+            _evvitor.StopAsync().Wait();
             _evrolix.StopAsync().Wait();
             _sqlServer.Dispose();
             File.Delete(_database);

@@ -9,6 +9,7 @@ using Polly;
 using Polly.Registry;
 using Serilog;
 using Evvitor.Service.Core.ConfigStore;
+using Evvitor.Service.Core.Data;
 using Evvitor.Service.Core.Events;
 using Evvitor.Service.Core.EvvitorApi;
 using Evvitor.Service.Evrolix.EvvitorConnection;
