@@ -48,21 +48,21 @@ namespace Evvitor.Service.Tests
 
         public SqlServerConfigStore Store { get; }
 
-        public static object CustomAttributes(string externalSystemId, string evrolixTenant = "public") => Events.Attributes(
+        public static object CustomAttributes(string externalSystemId, string evrolixTenant = "public", string licenceKey = "licence-of-the-tenant") => Events.Attributes(
             ("id", externalSystemId),
             ("customFilterElementType", new[] { "Manual" }),
             ("customFilterAttributeType", new[] { "name", "description", "attachments" }),
             ("customEvrolixIndexUrl", StandIns.EvrolixUrl),
             ("customEvrolixSearchUrl", StandIns.EvrolixUrl),
             ("customEvrolixConverterUrl", StandIns.EvrolixUrl),
-            ("customEvrolixLicensekey", "licence-of-the-tenant"),
+            ("customEvrolixLicensekey", licenceKey),
             ("customEvrolixTenant", evrolixTenant));
 
-        public static object TokenCreated(Guid tenant, string evvitorUrl, string externalSystemId = null) => new
+        public static object TokenCreated(Guid tenant, string evvitorUrl, string externalSystemId = null, string licenceKey = "licence-of-the-tenant") => new
         {
             storage = new { id = tenant },
             authorizationToken = new { attributes = Events.Attributes(("url", evvitorUrl), ("token", StandIns.EvvitorToken), ("role", "Viewer")) },
-            externalSystem = new { attributes = CustomAttributes(externalSystemId ?? Guid.NewGuid().ToString()) },
+            externalSystem = new { attributes = CustomAttributes(externalSystemId ?? Guid.NewGuid().ToString(), licenceKey: licenceKey) },
         };
 
         public HttpResponseMessage Linked => _linked.Value;
@@ -175,16 +175,19 @@ namespace Evvitor.Service.Tests
         }
 
         [Fact]
-        public void CrawlIsRefusedForAnInvalidConnectionOrAnotherTenantAndForNoGuid()
+        public void CrawlIsRefusedForAnInvalidConnectionOrAnotherTenantOrNoLicenceKeyAndForNoGuid()
         {
             var badUrl = Guid.NewGuid();
             var otherTenant = Guid.NewGuid();
+            var noLicenceKey = Guid.NewGuid();
+            Assert.Equal(HttpStatusCode.Accepted, _host.Post("systemTokenCreated", IndexerHost.TokenCreated(noLicenceKey, StandIns.EvvitorUrl, licenceKey: null)).StatusCode);
             Assert.Equal(HttpStatusCode.Accepted, _host.Post("systemTokenCreated", IndexerHost.TokenCreated(badUrl, "not-a-url")).StatusCode);
             Assert.Equal(HttpStatusCode.Accepted, _host.Post("systemTokenCreated", IndexerHost.TokenCreated(otherTenant, StandIns.EvvitorUrl)).StatusCode);
             string Errors(Guid tenant) => string.Join(" ", _host.CrawlState().Single(x => (string)x["tenant"] == tenant.ToString())["errors"]);
             IndexerHost.WaitUntil(() => Errors(otherTenant).Contains("RuntimeTenantDoesNotMatchTenantFromLinking"));
             Assert.Contains("GivenEvvitorUrlOrApiTokenInvalid", Errors(badUrl));
             Assert.Contains("RuntimeTenantDoesNotMatchTenantFromLinking", Errors(otherTenant));
+            Assert.Contains("CouldNotParseOneOrMoreCustomAttribute", Errors(noLicenceKey));
             Assert.Empty(Documents(otherTenant));
 
             var count = _host.CrawlState().Count;
