@@ -62,8 +62,8 @@ namespace Evvitor.Service.EvrolixApi
             [AliasAs("param0")] public string Parameter0 { get; }
 
             /// <summary>
-            /// Produces the form body by hand, because IndexDocumentRestrictedAsync uses default
-            /// body serialisation rather than Refit's form encoding.
+            /// Produces the form body by hand, for IndexDocumentAsync, which posts a preformatted
+            /// string rather than using Refit's form encoding.
             /// </summary>
             public override string ToString()
             {

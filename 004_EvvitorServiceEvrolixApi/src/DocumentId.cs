@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
@@ -14,11 +15,11 @@ namespace Evvitor.Service.EvrolixApi
     public class DocumentId
     {
         /// <summary>
-        /// Shared across all instances and threads without locking; an LCID is added once lookup
+        /// Shared across all instances and threads; an LCID is added once lookup
         /// fails and is never retried until ResetFailingCultures.
         /// </summary>
-        private static readonly HashSet<int> _failingCultures
-            = new HashSet<int>();
+        private static readonly ConcurrentDictionary<int, bool> _failingCultures
+            = new ConcurrentDictionary<int, bool>();
 
         private string _rawIdField;
 
@@ -40,7 +41,7 @@ namespace Evvitor.Service.EvrolixApi
             // unknown cultures or empty GUIDs.
             _rawIdField = string.Format("{0}.{1}.{2}", EvvitorTenantId, evvitorId, LocaleId);
             // A culture that already failed skips the lookup and leaves IsValidEvvitorId false.
-            if (_failingCultures.Contains(LocaleId))
+            if (_failingCultures.ContainsKey(LocaleId))
             {
                 return;
             }
@@ -52,7 +53,7 @@ namespace Evvitor.Service.EvrolixApi
             }
             catch (Exception)
             {
-                _failingCultures.Add(LocaleId);
+                _failingCultures.TryAdd(LocaleId, true);
                 return;
             }
 
@@ -98,7 +99,7 @@ namespace Evvitor.Service.EvrolixApi
             {
                 LocaleId = lcid;
 
-                if (_failingCultures.Contains(LocaleId))
+                if (_failingCultures.ContainsKey(LocaleId))
                 {
                     return;
                 }
@@ -109,7 +110,7 @@ namespace Evvitor.Service.EvrolixApi
                 }
                 catch (Exception)
                 {
-                    _failingCultures.Add(LocaleId);
+                    _failingCultures.TryAdd(LocaleId, true);
                     return;
                 }
 
@@ -147,7 +148,7 @@ namespace Evvitor.Service.EvrolixApi
         /// </summary>
         public static HashSet<int> GetFailingCultures()
         {
-            return new HashSet<int>(_failingCultures);
+            return new HashSet<int>(_failingCultures.Keys);
         }
 
         /// <summary>

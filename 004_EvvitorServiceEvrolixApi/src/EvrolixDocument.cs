@@ -57,8 +57,8 @@ namespace Evvitor.Service.EvrolixApi
         {
             get
             {
-                // Throws when Fields is null, unlike ContentId and VersionId.
-                return !Fields.TryGetValue("hit.score", out var scores)
+                // Null when Fields is null, like ContentId and VersionId.
+                return Fields == null || !Fields.TryGetValue("hit.score", out var scores)
                     ? null
                     : scores?.FirstOrDefault();
             }

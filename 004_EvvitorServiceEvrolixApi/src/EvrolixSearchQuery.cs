@@ -215,16 +215,14 @@ namespace Evvitor.Service.EvrolixApi
             get { return _searchTerms; }
             set
             {
-                // This check and the assignment run outside the lock; only the rebuild is locked.
-                if (_searchTerms == value)
-                {
-                    return;
-                }
-
-                _searchTerms = value;
-
                 lock (_sync)
                 {
+                    if (_searchTerms == value)
+                    {
+                        return;
+                    }
+
+                    _searchTerms = value;
                     _searchQuery = BuildSearchQuery();
                 }
             }
@@ -288,6 +286,12 @@ namespace Evvitor.Service.EvrolixApi
                         tokens.Insert(i, new Token("OR"));
                     }
                 }
+            }
+
+            // A trailing operator has no term to join, so [a, OR] becomes [a].
+            if (tokens.Count % 2 == 0 && tokens.Count > 0)
+            {
+                tokens.RemoveAt(tokens.Count - 1);
             }
 
             // Every filter attribute plus the body is searched; [a, OR, b] with attribute "x"

@@ -27,9 +27,9 @@ namespace Evvitor.Service.EvrolixApi
         Task IndexDocumentAsync([Body(BodySerializationMethod.Default)] string documents);
 
         /// <summary>
-        /// The body comes from Body.Documents.ToString(), which already form-encodes param0.
+        /// The body is form-encoded from Body.Documents' param0, as Body.Documents.ToString() gives it.
         /// </summary>
         [Post("/index/json/index.EVROLIXLICENSEKEY?method=index")]
-        Task IndexDocumentRestrictedAsync([Body(BodySerializationMethod.Default)] Body.Documents documents);
+        Task IndexDocumentRestrictedAsync([Body(BodySerializationMethod.UrlEncoded)] Body.Documents documents);
     }
 }
