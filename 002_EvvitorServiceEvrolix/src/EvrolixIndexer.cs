@@ -323,7 +323,9 @@ namespace Evvitor.Service.Evrolix
                 // Marks the id as sent. A null value keeps OnLeavingCrawlData from deleting this
                 // document as obsolete, and the index entry is kept whether or not the upload
                 // above succeeded.
-                _evrolixDocumentsExpectedToBeSentOnFullFetch[item.Id] = null;
+                lock (_sync) {
+                    _evrolixDocumentsExpectedToBeSentOnFullFetch[item.Id] = null;
+                }
                 existingDocuments?.RemoveAll(x => x.Id == item.Id);
             }
 
@@ -350,8 +352,10 @@ namespace Evvitor.Service.Evrolix
             _isCrawlSessionCurrentlyRunning = true;
             // The tracking state is reset before the index is loaded, so results from earlier
             // sessions cannot mark documents as sent.
-            _evrolixDocumentsExpectedToBeSentOnFullFetch.Clear();
-            _currentlyHandledEvvitorElements.Clear();
+            lock (_sync) {
+                _evrolixDocumentsExpectedToBeSentOnFullFetch.Clear();
+                _currentlyHandledEvvitorElements.Clear();
+            }
             var json = (string)null;
             try {
                 json = ConnectionState.SyncRetryPolicy.Execute(() => _evrolixSearchApi.GetEvrolixSearchStateAsync().Result);
@@ -419,9 +423,10 @@ namespace Evvitor.Service.Evrolix
                             ConnectionState.SyncRetryPolicy.Execute(() => _evrolixIndexerApi.DeleteDocumentAsync(new DocumentIds(subQueue)).Wait());
                         } catch (AggregateException ex) when (ex.InnerException is ApiException ae) {
                             Log.Fatal(ex, $"Could not access indexer to delete documents, HTTP status code '{ae.StatusCode}', message is '{ae.Content}'");
-                            // A failed block is not removed from the queue, so the same first 50
-                            // items are tried again on the next pass. The loop goes on until those
-                            // deletes succeed.
+                            // A failed block is dropped from the queue and the loop goes on with
+                            // the next one; its documents stay in the index until a later crawl.
+                            queue.RemoveRange(0, subQueue.Length);
+                            block++;
                             continue;
                         }
 
@@ -440,8 +445,10 @@ namespace Evvitor.Service.Evrolix
             } finally {
                 // The flag and the tracking state are always reset, even on error or an early
                 // return, so the next crawl can start.
-                _currentlyHandledEvvitorElements.Clear();
-                _evrolixDocumentsExpectedToBeSentOnFullFetch.Clear();
+                lock (_sync) {
+                    _currentlyHandledEvvitorElements.Clear();
+                    _evrolixDocumentsExpectedToBeSentOnFullFetch.Clear();
+                }
                 _isCrawlSessionCurrentlyRunning = false;
                 if (exceptionIfCatched == null) {
                     Logger.Information($"Deleted {expectedamoutOfOld} out of {obsoleteCount} obsolete Evrolix documents.");
@@ -708,9 +715,11 @@ namespace Evvitor.Service.Evrolix
             }
 
             if (property != null) {
-                // Writing here changes the cached dictionary, so a key found on demand is included
-                // in later filtering as well.
-                AttributesToPut[key] = property;
+                // The cached dictionary is replaced by a copy holding the key found on demand, so it
+                // is included in later filtering while other threads still read the old one.
+                lock (_sync) {
+                    _attributesToPut = new Dictionary<string, ElementProperty>(AttributesToPut) { [key] = property };
+                }
             }
 
             return property;

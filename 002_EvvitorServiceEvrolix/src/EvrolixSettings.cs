@@ -111,7 +111,7 @@ namespace Evvitor.Service.Evrolix
 				case nameof(EvrolixTenant):
 					EvrolixTenant = value?.Trim();
 
-					if (string.IsNullOrWhiteSpace(EvrolixTenant))
+					if (string.IsNullOrWhiteSpace(value))
 					{
 						Log.Error("No tenant for Evrolix given, indexing may be bound to tenant 'public'");
 					}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -6,11 +7,14 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json.Linq;
 using Evvitor.Service.Core.ConfigStore.SqlServer;
 using Evvitor.Service.Evrolix;
+using Evvitor.Service.Evrolix.Crawler;
+using Evvitor.Service.Evrolix.EvvitorConnection;
 using Evvitor.Service.EvrolixApi;
 using Xunit;
 
@@ -157,6 +161,57 @@ namespace Evvitor.Service.Tests
             Assert.All(linked, x => Assert.Equal("http://127.0.0.1:5310/files/pump-manual.txt", Field(x, "_raw.originLink")));
             Assert.All(linked, x => Assert.Contains("impeller", Field(x, "_str.body")));
             Assert.All(linked, x => Assert.Equal(PumpManual.ToString(), Field(x, "_raw.containerId")));
+        }
+
+        private sealed class CountingCrawler : CrawlerBase
+        {
+            public static int Entered;
+
+            public CountingCrawler(EvvitorConnectionState state) : base(state)
+            {
+            }
+
+            public override bool OnEnteredCrawlData(EvvitorConnectionState state)
+            {
+                Interlocked.Increment(ref Entered);
+                return false;
+            }
+        }
+
+        [Fact]
+        public void TwoCrawlStartsAtOnceCrawlOnce()
+        {
+            Assert.Equal(HttpStatusCode.Accepted, _host.Linked.StatusCode);
+            using var bothInFactory = new Barrier(2);
+            var crawlers = new CrawlersService(StandIns.Settings("002_EvvitorServiceEvrolix"), _host.Store, null, (state, _) =>
+            {
+                bothInFactory.SignalAndWait(10_000);
+                return new CountingCrawler(state);
+            }, () => new EvrolixSettings());
+
+            Task.WaitAll(Task.Run(() => crawlers.TryStartBulkCrawlAsync(IndexerHost.Tenant)), Task.Run(() => crawlers.TryStartBulkCrawlAsync(IndexerHost.Tenant)));
+
+            Assert.Equal(1, CountingCrawler.Entered);
+        }
+
+        [Fact]
+        public void CrawlEndsWhenTheIndexerRefusesToDeleteObsoleteDocuments()
+        {
+            Assert.Equal(HttpStatusCode.Accepted, _host.Linked.StatusCode);
+            var evrolix = EvrolixApiService.GetEvroLixIndexerApi(StandIns.EvrolixUrl, "licence-of-the-tenant", null);
+            var stale = new MappedEvrolixDocument(IndexerHost.Tenant, Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), 1033);
+            evrolix.IndexDocumentRestrictedAsync(new Body.Documents(stale)).Wait();
+            Assert.Contains(Documents(IndexerHost.Tenant), x => x.Id == stale.Id);
+
+            var state = new EvvitorConnectionState(_host.Store, IndexerHost.Tenant, () => new EvrolixSettings(), null, null);
+            state.RecallGetTenantInfoAsync().Wait();
+            // The Evvitor stand-in answers every indexer call, the deletes too, with 404.
+            var refusing = EvrolixApiService.GetEvroLixIndexerApi(StandIns.EvvitorUrl, "licence-of-the-tenant", null);
+            var crawl = Task.Run(() => new EvrolixIndexer(state, refusing, null, null, null).CrawlDataAsync(new ConcurrentDictionary<Guid, Task>()));
+
+            Assert.True(crawl.Wait(60_000) && crawl.Result);
+            Assert.Contains(Documents(IndexerHost.Tenant), x => x.Id == stale.Id);
+            evrolix.DeleteDocumentAsync(new Body.DocumentIds(stale)).Wait();
         }
 
         [Fact]

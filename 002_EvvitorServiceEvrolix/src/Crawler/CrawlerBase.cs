@@ -423,9 +423,10 @@ namespace Evvitor.Service.Evrolix.Crawler {
                         var id = child.Id.ToString();
                         var facet = facetName ?? child.FacetName;
                         // Children are read with the crawled view when one is given, falling back
-                        // to DefaultElementFacetView only when facetViewName is null.
+                        // to DefaultElementFacetView only when facetViewName is null. QueryArgs ask
+                        // for their children too, so the walk goes on below them.
                         var facetView = facetViewName ?? DefaultElementFacetView;
-                        var childElements = await ConnectionState.AsyncRetryPolicy.ExecuteAsync(async () => await ConnectionState.EvvitorApi.GetElementAsync(facet, facetView, id));
+                        var childElements = await ConnectionState.AsyncRetryPolicy.ExecuteAsync(async () => await ConnectionState.EvvitorApi.GetElementAsync(facet, facetView, id, QueryArgs));
                         // The recursion ends when a child lookup returns no elements. It has no
                         // depth limit, so a cycle in the children would not end.
                         if (childElements.Count > 0) {

@@ -98,7 +98,14 @@ namespace Evvitor.Service.Evrolix.Crawler
 
             Task.Factory.StartNew(async () => {
                 Thread.Sleep(2_000);
-                await TryStartBulkCrawlAsync(tenantId!.Value);
+                try
+                {
+                    await TryStartBulkCrawlAsync(tenantId!.Value);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex, $"{tenantId}: Crawl after token creation could not start");
+                }
             });
         }
 
@@ -159,14 +166,15 @@ namespace Evvitor.Service.Evrolix.Crawler
                 return false;
             }
 
-            var created = false;
+            // Concurrent callers may all run the factory; only the one whose crawler was stored crawls.
+            CrawlerBase created = null;
             var crawler = RunningFullCrawlsMap.GetOrAdd(tenantId, _ =>
             {
-                created = true;
-                return _crawlerFactoryFunc(state, _clientCertificateProvider);
+                created = _crawlerFactoryFunc(state, _clientCertificateProvider);
+                return created;
             });
 
-            if (!created)
+            if (crawler != created)
             {
                 logger.Warning($"{tenantId}: Crawling session is already running");
                 return false;

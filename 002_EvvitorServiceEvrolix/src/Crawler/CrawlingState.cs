@@ -42,7 +42,7 @@ namespace Evvitor.Service.Evrolix.Crawler
 
             if (errors.Count > 0)
             {
-                State = "INVALID; ";
+                State = "INVALID";
                 Errors = errors.AsReadOnly();
             }
             else

@@ -56,7 +56,7 @@ namespace Evvitor.Service.Evrolix.Crawler
 
         public override bool Equals(object obj)
         {
-            return obj is ElementVersion version && MajorVersion == version.MajorVersion && MinorVersion == version.MinorVersion;
+            return obj is ElementVersion version && IsValid == version.IsValid && MajorVersion == version.MajorVersion && MinorVersion == version.MinorVersion;
         }
 
         public override int GetHashCode()
