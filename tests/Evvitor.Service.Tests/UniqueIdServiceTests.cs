@@ -24,7 +24,7 @@ namespace Evvitor.Service.Tests
 
         public void Dispose() => _server.Dispose();
 
-        private HttpStatusCode Admin(string action, Guid subscriber, string token, string password = AdminPassword, bool withUser = true)
+        private HttpStatusCode Admin(string action, object subscriber, string token, string password = AdminPassword, bool withUser = true)
         {
             var request = new HttpRequestMessage(HttpMethod.Post, $"/admin/subscribers/{action}");
             if (withUser) request.Headers.Add("symbioid-username", AdminUser);
@@ -51,6 +51,9 @@ namespace Evvitor.Service.Tests
             Assert.Equal("INV-1", (string)GetId(token, "INV-{0}", first)["uniqueId"]);
             Assert.Equal("INV-2", (string)GetId(token, "INV-{0}", Guid.NewGuid())["uniqueId"]);
             Assert.Equal("Q1", (string)GetId(token, "Q{0}", first)["uniqueId"]);
+            Assert.Equal("N1", (string)GetId(token, "N", first)["uniqueId"]);
+            Assert.Equal("N2", (string)GetId(token, "N", Guid.NewGuid())["uniqueId"]);
+            Assert.Equal("B{1", (string)GetId(token, "B{", first)["uniqueId"]);
             Assert.Equal(HttpStatusCode.Forbidden, _client.GetAsync($"/id/unknown-token/INV-{{0}}/{first}").Result.StatusCode);
         }
 
@@ -61,6 +64,7 @@ namespace Evvitor.Service.Tests
             var token = Guid.NewGuid().ToString("N");
             Assert.Equal(HttpStatusCode.BadRequest, Admin("add", subscriber, token, password: "wrong"));
             Assert.Equal(HttpStatusCode.BadRequest, Admin("add", subscriber, token, withUser: false));
+            Assert.Equal(HttpStatusCode.BadRequest, Admin("add", "not-a-guid", token));
             Assert.Equal(HttpStatusCode.OK, Admin("add", subscriber, token));
             Assert.Equal(HttpStatusCode.BadRequest, Admin("add", subscriber, Guid.NewGuid().ToString("N")));
             Assert.Equal(HttpStatusCode.BadRequest, Admin("add", Guid.NewGuid(), token));

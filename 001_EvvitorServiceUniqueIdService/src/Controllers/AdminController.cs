@@ -19,7 +19,7 @@ namespace Evvitor.Service.UniqueIdService.Controllers {
         [HttpPost("subscribers/add")]
         public ActionResult<Subscriber> Add() {
             if (TryGetHeader("username", out string username) && TryGetHeader("password", out string password) &&
-                TryGetHeader("subscriber", out Guid subscriber, g => new Guid(g)) &&
+                TryGetHeader("subscriber", out Guid subscriber, g => Guid.TryParse(g, out Guid id) ? id : Guid.Empty) &&
                 TryGetHeader("token", out string token) && _provider.AddSubscriber(subscriber, token, username, password))
                 return Ok(new Subscriber { Subsriber = subscriber, Token = token });
             return BadRequest();
@@ -28,7 +28,7 @@ namespace Evvitor.Service.UniqueIdService.Controllers {
         [HttpPost("subscribers/remove")]
         public ActionResult<Subscriber> Remove() {
             if (TryGetHeader("username", out string username) && TryGetHeader("password", out string password) &&
-                TryGetHeader("subscriber", out Guid subscriber, g => new Guid(g)) &&
+                TryGetHeader("subscriber", out Guid subscriber, g => Guid.TryParse(g, out Guid id) ? id : Guid.Empty) &&
                 _provider.RemoveSubscriber(subscriber, username, password))
                 return Ok(new Subscriber { Subsriber = subscriber });
             return BadRequest();
@@ -37,7 +37,7 @@ namespace Evvitor.Service.UniqueIdService.Controllers {
         [HttpPost("subscribers/update")]
         public ActionResult<Subscriber> Update() {
             if (TryGetHeader("username", out string username) && TryGetHeader("password", out string password) &&
-                TryGetHeader("subscriber", out Guid subscriber, g => new Guid(g)) &&
+                TryGetHeader("subscriber", out Guid subscriber, g => Guid.TryParse(g, out Guid id) ? id : Guid.Empty) &&
                 TryGetHeader("token", out string token) && _provider.UpdateToken(subscriber, token, username, password))
                 return Ok(new Subscriber { Subsriber = subscriber, Token = token });
             return BadRequest();

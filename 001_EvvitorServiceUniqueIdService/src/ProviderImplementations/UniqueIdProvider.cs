@@ -6,6 +6,8 @@ using System.Data.SqlClient;
 
 namespace Evvitor.Service.UniqueIdService.ProviderImplementations {
     class UniqueIdProvider : IUniqueIdProvider {
+        // The check-then-create and check-then-insert batches run one at a time in this service.
+        private static readonly object _sync = new object();
         private readonly IOptions<ConnectionStrings> _conStrings;
 
         public UniqueIdProvider(IOptions<ConnectionStrings> conStrings) {
@@ -23,7 +25,8 @@ namespace Evvitor.Service.UniqueIdService.ProviderImplementations {
                 "
             );
 
-            ExecuteNonQuery(cmd);
+            lock (_sync)
+                ExecuteNonQuery(cmd);
         }
 
         public bool AddSubscriber(Guid subscriber, string token, string username, string password) {
@@ -68,10 +71,19 @@ namespace Evvitor.Service.UniqueIdService.ProviderImplementations {
                 ")) {
                 cmd.Parameters.AddWithValue("@format", tableName);
                 cmd.Parameters.AddWithValue("@requestId", requestId);
-                id = ExecuteScalar<int>(cmd);
+                lock (_sync)
+                    id = ExecuteScalar<int>(cmd);
             }
-            // concatenate id with prefix and return
-            string uniqueId = id == 0 ? null : string.Format(format, id);
+            // format id into the prefix's {0}, or concatenate id with a prefix that has none, and return
+            string uniqueId = null;
+            if (id != 0) {
+                try {
+                    uniqueId = format.Contains("{0") ? string.Format(format, id) : format + id;
+                }
+                catch (FormatException) {
+                    uniqueId = format + id;
+                }
+            }
             return new UniqueIdResult(format, requestId, uniqueId);
         }
 
