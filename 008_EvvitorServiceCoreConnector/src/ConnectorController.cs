@@ -61,8 +61,7 @@ namespace Evvitor.Service.Core.Connector
                 case SYSTEM_LINKED_EVENT:
                 {
                     var linkedEvent = (ExternalSystemEvent) cloudEvent;
-                    // A null handler yields Unexpected_Error, which GetObjectResult maps to 202,
-                    // not an error status.
+                    // A null handler yields Unexpected_Error, which GetObjectResult maps to 500.
                     OperationResult result = _linkedEventHandler != null
                         ? _linkedEventHandler.HandleEvent(linkedEvent, Request.Headers)
                         : new OperationResult

@@ -20,15 +20,13 @@ namespace Evvitor.Service.Core.Connector
             {
                 switch (operationResult.Type)
                 {
-                    // Success, CallBackRedirect and ack (a handled event) and Unexpected_Error
-                    // map to 202 Accepted, so a handler's unexpected error is not reported as a
-                    // failure status.
+                    // Success, CallBackRedirect and ack (a handled event) map to 202 Accepted.
                     case OperationResult.OperationResultType.Success:
                     case OperationResult.OperationResultType.CallBackRedirect:
                     case OperationResult.OperationResultType.ack:
-                    case OperationResult.OperationResultType.Unexpected_Error:
                         return HttpStatusCode.Accepted;
-                    // Authentication_Failed becomes 401; every other type becomes 500.
+                    // Authentication_Failed becomes 401; every other type, Unexpected_Error
+                    // included, becomes 500.
                     case OperationResult.OperationResultType.Authentication_Failed:
                         return HttpStatusCode.Unauthorized;
                     default:

@@ -11,7 +11,7 @@ namespace Evvitor.Service.Tests
         [InlineData(OperationResultType.Success, 202)]
         [InlineData(OperationResultType.CallBackRedirect, 202)]
         [InlineData(OperationResultType.ack, 202)]
-        [InlineData(OperationResultType.Unexpected_Error, 202)]
+        [InlineData(OperationResultType.Unexpected_Error, 500)]
         [InlineData(OperationResultType.Authentication_Failed, 401)]
         [InlineData(OperationResultType.Error, 500)]
         [InlineData(OperationResultType.error, 500)]

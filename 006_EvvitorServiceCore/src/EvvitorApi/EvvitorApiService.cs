@@ -23,9 +23,9 @@ namespace Evvitor.Service.Core.EvvitorApi
             // rather than at first call.
             if (timeoutInSeconds != null && timeoutInSeconds <= 0) throw new ArgumentOutOfRangeException(nameof(timeoutInSeconds), "The timeout value must be greater than zero.");
 
-            // Transient: every resolution builds a new HttpClient and handler. Arguments are
+            // Singleton: one HttpClient and handler serve every resolution. Arguments are
             // checked once at registration, not per resolution.
-            return services.AddTransient(_ => CreateEvvitorApi(apiUrl, apiToken, timeoutInSeconds));
+            return services.AddSingleton(_ => CreateEvvitorApi(apiUrl, apiToken, timeoutInSeconds));
         }
 
         public static T GetEvvitorApi<T>(string apiUrl, string apiToken, int? timeoutInSeconds = null) where T : IEvvitorApiBase
