@@ -165,6 +165,7 @@ namespace Evvitor.Service.Tests
 
         private sealed class CountingCrawler : CrawlerBase
         {
+            public static readonly ManualResetEventSlim Release = new ManualResetEventSlim();
             public static int Entered;
 
             public CountingCrawler(EvvitorConnectionState state) : base(state)
@@ -174,6 +175,7 @@ namespace Evvitor.Service.Tests
             public override bool OnEnteredCrawlData(EvvitorConnectionState state)
             {
                 Interlocked.Increment(ref Entered);
+                Release.Wait(10_000);
                 return false;
             }
         }
@@ -189,7 +191,11 @@ namespace Evvitor.Service.Tests
                 return new CountingCrawler(state);
             }, () => new EvrolixSettings());
 
-            Task.WaitAll(Task.Run(() => crawlers.TryStartBulkCrawlAsync(IndexerHost.Tenant)), Task.Run(() => crawlers.TryStartBulkCrawlAsync(IndexerHost.Tenant)));
+            var starts = new[] { Task.Run(() => crawlers.TryStartBulkCrawlAsync(IndexerHost.Tenant)), Task.Run(() => crawlers.TryStartBulkCrawlAsync(IndexerHost.Tenant)) };
+            // The refused start ends while the other crawl is still held in OnEnteredCrawlData.
+            Task.WaitAny(starts, 5_000);
+            CountingCrawler.Release.Set();
+            Task.WaitAll(starts);
 
             Assert.Equal(1, CountingCrawler.Entered);
         }
