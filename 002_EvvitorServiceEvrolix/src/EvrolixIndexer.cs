@@ -718,7 +718,7 @@ namespace Evvitor.Service.Evrolix
                 // The cached dictionary is replaced by a copy holding the key found on demand, so it
                 // is included in later filtering while other threads still read the old one.
                 lock (_sync) {
-                    _attributesToPut = new Dictionary<string, ElementProperty>(AttributesToPut) { [key] = property };
+                    _attributesToPut = new Dictionary<string, ElementProperty>(_attributesToPut) { [key] = property };
                 }
             }
 
