@@ -9,7 +9,7 @@ namespace Evvitor.Service.Tests
     [Collection("stand-ins")]
     public class ConfigStoreTests
     {
-        private static readonly string Connection = StandIns.Settings("001_EvvitorServiceUniqueIdService").GetConnectionString("ServiceConnection");
+        private static readonly string Connection = StandIns.Settings("Evvitor.Service.UniqueIdService").GetConnectionString("ServiceConnection");
 
         [Fact]
         public void AddOrUpdateUpdatesElseInsertsAndRemovingAMissingKeyFails()

@@ -33,9 +33,9 @@ namespace Evvitor.Service.Tests
 
         public IndexerHost()
         {
-            Server = StandIns.Host<Startup>("002_EvvitorServiceEvrolix");
+            Server = StandIns.Host<Startup>("Evvitor.Service.Evrolix");
             Client = Server.CreateClient();
-            var settings = StandIns.Settings("002_EvvitorServiceEvrolix");
+            var settings = StandIns.Settings("Evvitor.Service.Evrolix");
             Store = new SqlServerConfigStore(settings.GetValue<string>("ConfigStoreConnection"), settings.GetValue<string>("ConfigStoreTableName"));
             _linked = new Lazy<HttpResponseMessage>(() =>
             {
@@ -185,7 +185,7 @@ namespace Evvitor.Service.Tests
         {
             Assert.Equal(HttpStatusCode.Accepted, _host.Linked.StatusCode);
             using var bothInFactory = new Barrier(2);
-            var crawlers = new CrawlersService(StandIns.Settings("002_EvvitorServiceEvrolix"), _host.Store, null, (state, _) =>
+            var crawlers = new CrawlersService(StandIns.Settings("Evvitor.Service.Evrolix"), _host.Store, null, (state, _) =>
             {
                 bothInFactory.SignalAndWait(10_000);
                 return new CountingCrawler(state);
@@ -308,7 +308,7 @@ namespace Evvitor.Service.Tests
         private static int RunConsole(params string[] args)
         {
             var output = Path.GetRelativePath(Path.Combine(StandIns.Root, "tests", "Evvitor.Service.Tests"), AppContext.BaseDirectory);
-            var folder = Path.Combine(StandIns.Root, "003_EvvitorServiceEvrolixConsole", "src", output);
+            var folder = Path.Combine(StandIns.Root, "src", "Evvitor.Service.Evrolix.Console", output);
             var start = new ProcessStartInfo("dotnet") { WorkingDirectory = folder, RedirectStandardOutput = true };
             start.ArgumentList.Add(Path.Combine(folder, "Evvitor.Service.Evrolix.Console.dll"));
             args.ToList().ForEach(start.ArgumentList.Add);

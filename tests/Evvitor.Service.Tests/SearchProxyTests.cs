@@ -20,7 +20,7 @@ namespace Evvitor.Service.Tests
     {
         private const string Prefix = ".9741E0CF4CD6480F9D3B2D72D95F5FB2_";
 
-        private readonly TestServer _server = StandIns.Host<Startup>("005_EvvitorServiceSearchProxyEvrolix");
+        private readonly TestServer _server = StandIns.Host<Startup>("Evvitor.Service.SearchProxy.Evrolix");
         private readonly HttpClient _client;
         private readonly SqlServerConfigStore _store;
         private readonly Guid _tenant = Guid.NewGuid();
@@ -29,7 +29,7 @@ namespace Evvitor.Service.Tests
         public SearchProxyTests()
         {
             _client = _server.CreateClient();
-            var settings = StandIns.Settings("005_EvvitorServiceSearchProxyEvrolix");
+            var settings = StandIns.Settings("Evvitor.Service.SearchProxy.Evrolix");
             _store = new SqlServerConfigStore(settings.GetValue<string>("ConfigStoreConnection"), settings.GetValue<string>("ConfigStoreTableName"));
         }
 

@@ -48,7 +48,7 @@ namespace Evvitor.Service.Tests
         /// The appsettings.json of a part, as its program reads it.
         /// </summary>
         public static IConfiguration Settings(string part) =>
-            new ConfigurationBuilder().AddJsonFile(Path.Combine(Root, part, "src", "appsettings.json")).Build();
+            new ConfigurationBuilder().AddJsonFile(Path.Combine(Root, "src", part, "appsettings.json")).Build();
 
         public static TestServer Host<TStartup>(string part) where TStartup : class =>
             new TestServer(new WebHostBuilder()

@@ -14,7 +14,7 @@ namespace Evvitor.Service.Tests
         private const string AdminUser = "symbioid-admin";
         private const string AdminPassword = "Admin-StandIn-1";
 
-        private readonly TestServer _server = StandIns.Host<Startup>("001_EvvitorServiceUniqueIdService");
+        private readonly TestServer _server = StandIns.Host<Startup>("Evvitor.Service.UniqueIdService");
         private readonly HttpClient _client;
 
         public UniqueIdServiceTests()
