@@ -1,5 +1,3 @@
-using Evvitor.Service.EvrolixApi.Services;
-
 namespace Evvitor.Service.EvrolixApi.Services
 {
     /// <summary>

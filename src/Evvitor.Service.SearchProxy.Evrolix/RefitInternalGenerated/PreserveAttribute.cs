@@ -1,5 +1,3 @@
-using Evvitor.Service.SearchProxy.Evrolix.Models;
-
 namespace Evvitor.Service.SearchProxy.Evrolix.RefitInternalGenerated {
     /// <summary>
     /// Marker attribute with no behaviour of its own; it is only carried as metadata on whatever it
