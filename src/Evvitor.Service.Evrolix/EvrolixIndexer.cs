@@ -192,11 +192,11 @@ namespace Evvitor.Service.Evrolix
         /// <summary>
         ///     Factory method to create instance.
         /// </summary>
-        /// <param name="x">The evvitor connection state.</param>
+        /// <param name="evvitorConnectionState">The evvitor connection state.</param>
         /// <param name="configuration">The configuration for service settings.</param>
         /// <param name="clientCertificateProvider">The supplier for the client-specific security certificate.</param>
-        public static EvrolixIndexer Factory(EvvitorConnectionState x, IConfiguration configuration, IClientCertificateProvider clientCertificateProvider) =>
-            new EvrolixIndexer(x, clientCertificateProvider) {
+        public static EvrolixIndexer Factory(EvvitorConnectionState evvitorConnectionState, IConfiguration configuration, IClientCertificateProvider clientCertificateProvider) =>
+            new EvrolixIndexer(evvitorConnectionState, clientCertificateProvider) {
                                                                    EvrolixSearchResultListSize = configuration.GetValue<int>(nameof(EvrolixSettings.EvrolixDefaultResultListSize)), IndexName = configuration.GetValue<string>(nameof(EvrolixSettings.EvrolixIndexName)),
                                                                    AclAllowString = configuration.GetValue<string>("EvrolixAclAllow")
                                                                };
@@ -398,7 +398,7 @@ namespace Evvitor.Service.Evrolix
             // This count is taken before any removal, so the log shows the total number of
             // documents known to the index.
             var knownDocumentsBeforeRemoval = _evrolixDocumentsExpectedToBeSentOnFullFetch.Count;
-            var expectedamoutOfOld = 0;
+            var deletedCount = 0;
             var obsoleteCount = 0;
             var block = 1;
             try {
@@ -430,7 +430,7 @@ namespace Evvitor.Service.Evrolix
                             continue;
                         }
 
-                        expectedamoutOfOld += subQueue.Length;
+                        deletedCount += subQueue.Length;
                         //and its sure now that we got an response without error so safely remove knwon documents
                         foreach (var item in subQueue) {
                             _evrolixDocumentsExpectedToBeSentOnFullFetch[item.Id] = null;
@@ -451,7 +451,7 @@ namespace Evvitor.Service.Evrolix
                 }
                 _isCrawlSessionCurrentlyRunning = false;
                 if (exceptionIfCatched == null) {
-                    Logger.Information($"Deleted {expectedamoutOfOld} out of {obsoleteCount} obsolete Evrolix documents.");
+                    Logger.Information($"Deleted {deletedCount} out of {obsoleteCount} obsolete Evrolix documents.");
                 }
             }
         }

@@ -86,12 +86,12 @@ namespace Evvitor.Service.EvrolixApi
             }
 
             EvvitorTenantId = tenantId;
-            if (parts.Length <= 1 || !Guid.TryParseExact(parts[1], "D", out Guid id2))
+            if (parts.Length <= 1 || !Guid.TryParseExact(parts[1], "D", out Guid versionId))
             {
                 return;
             }
 
-            EvvitorVersionId = id2;
+            EvvitorVersionId = versionId;
 
             // NumberStyles.None rejects signs and spaces; a missing locale part leaves LocaleId 0
             // and the id invalid.

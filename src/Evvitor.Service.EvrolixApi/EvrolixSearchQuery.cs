@@ -134,7 +134,7 @@ namespace Evvitor.Service.EvrolixApi
         }
 
         [JsonIgnore]
-        public string[] ResulListTeaserFields
+        public string[] ResultListTeaserFields
         {
             get { return _resultListTeaserFields; }
             set

@@ -384,14 +384,14 @@ namespace Evvitor.Service.Evrolix.Crawler {
             var elements = elementCollection.Elements.Where<Element>(OnElementFilter).ToList();
 
             foreach (var filteredElement in elements) {
-                var flag = false;
+                var processed = false;
 
                 // some versions might already be in processing in downstream
                 do {
                     // GetOrAdd hands back the task already stored for this id when another crawl
                     // or event is still syncing the same element. That foreign task is awaited,
                     // and the loop repeats until this call's own delegate has run. The delegate
-                    // sets the flag, so a busy element is processed again after the earlier run
+                    // sets processed, so a busy element is processed again after the earlier run
                     // ends rather than being skipped.
                     await collection.GetOrAdd(filteredElement.Id.GetValueOrDefault(), async id => {
                         try {
@@ -401,12 +401,12 @@ namespace Evvitor.Service.Evrolix.Crawler {
                             // frees the id. Without this, later waiters would keep getting the
                             // finished task and never add their own.
                             collection.TryRemove(filteredElement.Id.GetValueOrDefault(), out var _);
-                            // The flag is set only inside this delegate. Awaiting a task that
+                            // Processed is set only inside this delegate. Awaiting a task that
                             // another caller stored leaves it false and forces another pass.
-                            flag = true;
+                            processed = true;
                         }
                     });
-                } while (!flag);
+                } while (!processed);
             }
         }
 
@@ -418,8 +418,8 @@ namespace Evvitor.Service.Evrolix.Crawler {
                 // parents are always handed downstream before their descendants.
                 await CheckFilterOnElementsAsync(collection, elements, facetName, facetViewName, null);
 
-                foreach (var frontExElement in elements.Elements) {
-                    foreach (var child in frontExElement.Children) {
+                foreach (var element in elements.Elements) {
+                    foreach (var child in element.Children) {
                         var id = child.Id.ToString();
                         var facet = facetName ?? child.FacetName;
                         // Children are read with the crawled view when one is given, falling back

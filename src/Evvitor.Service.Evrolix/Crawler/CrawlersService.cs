@@ -35,12 +35,12 @@ namespace Evvitor.Service.Evrolix.Crawler
             Func<CustomSettingsBase> customSettingsFactoryFunc)
         {
             {
-                var countRetiresOnFailingHttpCalls = configuration.GetValue<int?>("CountRetriesOnFailingWebRequests") ?? COUNT_RETRIES_FOR_API_REQUESTS;
+                var countRetriesOnFailingHttpCalls = configuration.GetValue<int?>("CountRetriesOnFailingWebRequests") ?? COUNT_RETRIES_FOR_API_REQUESTS;
                 var secondsToWait = configuration.GetValue<int?>("SecondsToWaitBetweenWebRequestRetries") ?? TIME_IN_SECONDS_TO_WAIT_BETWEEN_API_REQUEST_RETRIES;
-                if (countRetiresOnFailingHttpCalls is <= 0 or > 10)
+                if (countRetriesOnFailingHttpCalls is <= 0 or > 10)
                 {
-                    countRetiresOnFailingHttpCalls = COUNT_RETRIES_FOR_API_REQUESTS;
-                    Log.Warning($"Configuration value for 'CountRetriesOnFailingWebRequests' is out-of-range, set to '{countRetiresOnFailingHttpCalls}'");
+                    countRetriesOnFailingHttpCalls = COUNT_RETRIES_FOR_API_REQUESTS;
+                    Log.Warning($"Configuration value for 'CountRetriesOnFailingWebRequests' is out-of-range, set to '{countRetriesOnFailingHttpCalls}'");
                 }
 
                 if (secondsToWait is <= 0 or > 10)
@@ -52,10 +52,10 @@ namespace Evvitor.Service.Evrolix.Crawler
                 _policyRegistry = EvvitorConnectionState.PolicyRegistryDefaultFactory();
                 _policyRegistry["IAsyncPolicy"] = (IAsyncPolicy)Policy
                     .Handle<Exception>()
-                    .WaitAndRetryAsync(countRetiresOnFailingHttpCalls, _ => TimeSpan.FromSeconds(secondsToWait));
+                    .WaitAndRetryAsync(countRetriesOnFailingHttpCalls, _ => TimeSpan.FromSeconds(secondsToWait));
                 _policyRegistry["ISyncPolicy"] = (ISyncPolicy)Policy
                     .Handle<Exception>()
-                    .WaitAndRetry(countRetiresOnFailingHttpCalls, _ => TimeSpan.FromSeconds(secondsToWait));
+                    .WaitAndRetry(countRetriesOnFailingHttpCalls, _ => TimeSpan.FromSeconds(secondsToWait));
             }
 
             _customSettingsFactoryFunc = customSettingsFactoryFunc;
@@ -200,8 +200,8 @@ namespace Evvitor.Service.Evrolix.Crawler
         public void UpdateEvvitorConnectionState(ExternalSystemUpdatedEvent updated)
         {
             var containedIn = updated.Data.Id.ToString();
-            var storeKeyKeys = ConfigStore.FindByValueAsync(containedIn).Result;
-            foreach (var storeKey in storeKeyKeys)
+            var storeKeys = ConfigStore.FindByValueAsync(containedIn).Result;
+            foreach (var storeKey in storeKeys)
             {
                 var tenantId = EvvitorConnectionState.TryGetTenantIdFromStoreKey(storeKey);
                 if (!tenantId.HasValue)

@@ -26,7 +26,7 @@ namespace Evvitor.Service.Evrolix.EventHandlers
         /// Logs only attributes holding a key-127 entry; any failure is logged and swallowed so the
         /// update still runs.
         /// </summary>
-        private static void DumpTokenData(ExternalSystemUpdatedEvent updatedEvent)
+        private static void DumpExternalSystemData(ExternalSystemUpdatedEvent updatedEvent)
         {
             try
             {
@@ -51,7 +51,7 @@ namespace Evvitor.Service.Evrolix.EventHandlers
         {
             // Skips the attribute walk unless debug output is enabled.
             if (Log.IsEnabled(Serilog.Events.LogEventLevel.Debug))
-                DumpTokenData(updatedEvent);
+                DumpExternalSystemData(updatedEvent);
 
             // Success by default; the catch switches it to an error carrying the exception
             // message.
