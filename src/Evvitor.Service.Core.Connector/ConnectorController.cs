@@ -21,11 +21,11 @@ namespace Evvitor.Service.Core.Connector
         private const string SYSTEM_TOKEN_CREATED_EVENT = "systemTokenCreated";
         private const string SYSTEM_UNLINKED_EVENT = "systemUnlinked";
         private const string SYSTEM_UPDATED_EVENT = "systemUpdated";
-        private readonly IElementEventHandler _elementEventHandler = null;
-        private readonly ILinkedEventHandler _linkedEventHandler = null;
-        private readonly ITokenCreatedEventHandler _tokenCreatedEventHandler = null;
-        private readonly IUnlinkedEventHandler _unlinkedEventHandler = null;
-        private readonly IUpdatedEventHandler _updatedEventHandler = null;
+        private readonly IElementEventHandler _elementEventHandler;
+        private readonly ILinkedEventHandler _linkedEventHandler;
+        private readonly ITokenCreatedEventHandler _tokenCreatedEventHandler;
+        private readonly IUnlinkedEventHandler _unlinkedEventHandler;
+        private readonly IUpdatedEventHandler _updatedEventHandler;
 
         /// <summary>
         /// Every handler is resolved per request because ConnectorService registers them as

@@ -237,8 +237,6 @@ namespace Evvitor.Service.Evrolix
                 }
             }
 
-            Element[] elementVersionsArray = null;
-
             if (Logger.IsEnabled(LogEventLevel.Verbose)) {
                 Logger.Verbose($"\t\t Current '{element.Type}' with id '{element.Id}' and versionId '{element.VersionId}': '{new ElementVersion(element)}'; known versions: '{string.Join($"', '", elementVersions.Elements.Select(x => new ElementVersion(x)))}'");
             }
@@ -255,7 +253,7 @@ namespace Evvitor.Service.Evrolix
             // Only versions whose "isReleased" attribute, read with the invariant culture, is true
             // are indexed. Unreleased versions produce no documents, and on the event path their
             // existing documents end up deleted.
-            elementVersionsArray = elementVersions.Elements.Where(x => x.GetAttributeValue<bool>("isReleased", CultureInfo.InvariantCulture.LCID)).ToArray();
+            var elementVersionsArray = elementVersions.Elements.Where(x => x.GetAttributeValue<bool>("isReleased", CultureInfo.InvariantCulture.LCID)).ToArray();
             var convertedEvrolixDocuments = new List<MappedEvrolixDocument>();
             foreach (var contextElement in elementVersionsArray) {
                 Logger.Information($"\t\t Found valid/released '{contextElement.Type}', version {new ElementVersion(contextElement)}, id '{contextElement.Id}' and versionId '{contextElement.VersionId}'");
@@ -356,7 +354,7 @@ namespace Evvitor.Service.Evrolix
                 _evrolixDocumentsExpectedToBeSentOnFullFetch.Clear();
                 _currentlyHandledEvvitorElements.Clear();
             }
-            var json = (string)null;
+            string json = null;
             try {
                 json = ConnectionState.SyncRetryPolicy.Execute(() => _evrolixSearchApi.GetEvrolixSearchStateAsync().Result);
             } catch (AggregateException ex) when (ex.InnerException is ApiException ae) {
@@ -573,11 +571,11 @@ namespace Evvitor.Service.Evrolix
                     doc.Fields.Add("_str.mimetype", new List<string> { "html", "xhtml" });
                 }
 
-                var title = (string)null;
+                string title = null;
                 var bodyParts = new List<string>();
                 foreach (var item in element.Attributes.Where(x => AttributesToPut.ContainsKey(x.Key))) {
                     var evrolixFieldName = EvrolixApiUtility.GetPrefixedEvrolixFieldName(item.Key);
-                    var valueToBeConverted = (string)null;
+                    string valueToBeConverted = null;
                     var propertyType = GetPropertyType(item.Key, element, facetName, facetViewName);
                     var dataType = propertyType?.Attribute?.DataType;
                     if (!dataType.HasValue) {
@@ -700,7 +698,6 @@ namespace Evvitor.Service.Evrolix
             try {
                 var facet = element.FacetName ?? facetName;
                 var facetView = facetViewName ?? DEFAULTVIEW;
-                types = null;
                 try {
                     types = ConnectionState.SyncRetryPolicy.Execute(() => ConnectionState.EvvitorApi.GetElementTypeAsync(facet, facetView, element.Type).Result);
                 } catch (AggregateException ex) when (ex.InnerException is ApiException ae) {

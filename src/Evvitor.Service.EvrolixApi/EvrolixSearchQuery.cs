@@ -254,7 +254,7 @@ namespace Evvitor.Service.EvrolixApi
             _keyValuePairs["hits.sort"] = _resultListSort;
 
             // Null values are left out, so missing return fields drop both the key and the value.
-            return _keyValuePairs.Where(kvp => kvp.Value != null).SelectMany(kvp => new string[] { kvp.Key, kvp.Value }).ToList().ToArray();
+            return _keyValuePairs.Where(kvp => kvp.Value != null).SelectMany(kvp => new string[] { kvp.Key, kvp.Value }).ToArray();
         }
 
         [SuppressMessage("Design", "MA0051:Method is too long")]

@@ -13,7 +13,7 @@ namespace Evvitor.Service.EvrolixApi.Services
     /// </summary>
     public class ConfigurableClientCertificateProvider : IClientCertificateProvider
     {
-        private readonly X509Certificate2 _clientCertificate = null;
+        private readonly X509Certificate2 _clientCertificate;
 
         public ConfigurableClientCertificateProvider(IOptions<ClientCertificateProviderOptions> options)
         {

@@ -85,7 +85,7 @@ namespace Evvitor.Service.SearchProxy.Evrolix.Controllers
 
           // IfR 4.1 fix: new hit object does not accept "hit.object.*" fields when specified in the search query
           ResultListFields = new[] { "_raw.versionId", "_raw.contentId", "_str.url", "_raw.originLink", EvrolixKeys.EVVITOR_NAME },
-          ResultListTeaserFields = types.Select(EvrolixApiUtility.GetPrefixedEvrolixFieldName).Append("_str.body").Select((a) => a).ToArray()
+          ResultListTeaserFields = types.Select(EvrolixApiUtility.GetPrefixedEvrolixFieldName).Append("_str.body").ToArray()
         };
 
         var searchParameters = new Search(evrolixQuery);
