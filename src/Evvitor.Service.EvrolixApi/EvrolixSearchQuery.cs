@@ -73,7 +73,7 @@ namespace Evvitor.Service.EvrolixApi
                 : 0;
             _resultListSize = _keyValuePairs.TryGetValue("hits.list.size", out keyValuePair) && int.TryParse(keyValuePair, NumberStyles.None, CultureInfo.InvariantCulture, out var size)
                 ? size
-                : 10;
+                : SearchFieldNames.DEFAULT_HIT_LIST_SIZE;
             _resultListSort = resultListSort;
 
             // Built once here so SearchQuery is set before any setter runs.

@@ -158,7 +158,7 @@ namespace Evvitor.Service.SearchProxy.Evrolix.Controllers
           if (document.Fields.TryGetValue("_raw.originLink", out var originLinks))
           {
             // Simple linked document 
-            if (!document.Fields.TryGetValue("hit.teaser._str.body", out var bodySnippets))
+            if (!document.Fields.TryGetValue(EvrolixKeys.HIT_TEASER_BODY, out var bodySnippets))
             {
               // If the "_str.body" teaser element has been not found, it means that
               // a simple link has been returned and it needs to be ignored.
@@ -172,7 +172,7 @@ namespace Evvitor.Service.SearchProxy.Evrolix.Controllers
             docText = HtmlEncoder.Default.Encode(originLinks.First() ?? string.Empty);
           }
           else if (document.Fields.TryGetValue("_str.url", out var urls) &&
-                    document.Fields.TryGetValue("hit.teaser._str.evvitor.name", out var evvitorNames))
+                    document.Fields.TryGetValue(EvrolixKeys.HIT_TEASER_NAME, out var evvitorNames))
           {
             resultType = ResultType.Element;
             foundTextPrefix = "Element:";
@@ -180,7 +180,7 @@ namespace Evvitor.Service.SearchProxy.Evrolix.Controllers
             docText = evvitorNames.FirstOrDefault() ?? "link";
           }
           else if (document.Fields.TryGetValue("_str.url", out urls) &&
-                    document.Fields.TryGetValue("hit.teaser._str.evvitor.description", out var evvitorDesc))
+                    document.Fields.TryGetValue(EvrolixKeys.HIT_TEASER_DESCRIPTION, out var evvitorDesc))
           {
             resultType = ResultType.Element;
             foundTextPrefix = "Element:";
@@ -198,15 +198,15 @@ namespace Evvitor.Service.SearchProxy.Evrolix.Controllers
 
             // Build up the teasers dictionary
             var teasers = new Dictionary<string, List<string>>();
-            if (document.Fields.TryGetValue("hit.teaser._str.body", out var bodyTexts))
+            if (document.Fields.TryGetValue(EvrolixKeys.HIT_TEASER_BODY, out var bodyTexts))
             {
               teasers.Add("Body", bodyTexts);
             }
-            if (document.Fields.TryGetValue("hit.teaser._str.evvitor.description", out var evvitorDescription))
+            if (document.Fields.TryGetValue(EvrolixKeys.HIT_TEASER_DESCRIPTION, out var evvitorDescription))
             {
               teasers.Add("Description:", evvitorDescription);
             }
-            if (document.Fields.TryGetValue("hit.teaser._str.evvitor.name", out var evvitorNamesForTeaser))
+            if (document.Fields.TryGetValue(EvrolixKeys.HIT_TEASER_NAME, out var evvitorNamesForTeaser))
             {
               teasers.Add("Name:", evvitorNamesForTeaser);
             }

@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using Evvitor.Service.Core.ConfigStore;
+using Evvitor.Service.SearchProxy.Evrolix.Constants;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -63,14 +64,14 @@ namespace Evvitor.Service.SearchProxy.Evrolix.Models
 
             // Keys take the form "<tenant>.<constant>_<FIELD>", so all five entries for a tenant
             // share one prefix.
-            var result = await configStore.AddOrUpdateAsync(EvvitorTenantId + ".9741E0CF4CD6480F9D3B2D72D95F5FB2_ID", Id);
+            var result = await configStore.AddOrUpdateAsync(EvvitorTenantId + "." + EvrolixConfigurationKeys.ID, Id);
 
             if (!result)
             {
                 return false;
             }
 
-            result = await configStore.AddOrUpdateAsync(EvvitorTenantId + ".9741E0CF4CD6480F9D3B2D72D95F5FB2_EVVITOR_TENANT_ID", EvvitorTenantId);
+            result = await configStore.AddOrUpdateAsync(EvvitorTenantId + "." + EvrolixConfigurationKeys.EVVITOR_TENANT_ID, EvvitorTenantId);
 
             if (!result)
             {
@@ -86,7 +87,7 @@ namespace Evvitor.Service.SearchProxy.Evrolix.Models
                 return false;
             }
 
-            result = await configStore.AddOrUpdateAsync(EvvitorTenantId + ".9741E0CF4CD6480F9D3B2D72D95F5FB2_EVROLIX_URL", EvrolixUrl);
+            result = await configStore.AddOrUpdateAsync(EvvitorTenantId + "." + EvrolixConfigurationKeys.EVROLIX_URL, EvrolixUrl);
 
             if (!result)
             {
@@ -95,7 +96,7 @@ namespace Evvitor.Service.SearchProxy.Evrolix.Models
 
             // The list is stored as a JSON array, e.g. ["a","b"]; GetSearchFilterAttributeTypes
             // reads it back the same way.
-            result = await configStore.AddOrUpdateAsync(EvvitorTenantId + ".9741E0CF4CD6480F9D3B2D72D95F5FB2_SEARCH_FILTER_ATTRIBUTE_TYPES", JsonConvert.SerializeObject(SearchFilterAttributeTypes));
+            result = await configStore.AddOrUpdateAsync(EvvitorTenantId + "." + EvrolixConfigurationKeys.SEARCH_FILTER_ATTRIBUTE_TYPES, JsonConvert.SerializeObject(SearchFilterAttributeTypes));
 
             if (!result)
             {
@@ -107,7 +108,7 @@ namespace Evvitor.Service.SearchProxy.Evrolix.Models
 
         internal static async Task<string> GetId(IConfigStore configStore, string evvitorTenantId)
         {
-            var result = await configStore.GetAsync(evvitorTenantId + ".9741E0CF4CD6480F9D3B2D72D95F5FB2_ID");
+            var result = await configStore.GetAsync(evvitorTenantId + "." + EvrolixConfigurationKeys.ID);
 
             return result;
         }
@@ -121,14 +122,14 @@ namespace Evvitor.Service.SearchProxy.Evrolix.Models
 
         internal static async Task<string> GetEvrolixUrl(IConfigStore configStore, string evvitorTenantId)
         {
-            var result = await configStore.GetAsync(evvitorTenantId + ".9741E0CF4CD6480F9D3B2D72D95F5FB2_EVROLIX_URL");
+            var result = await configStore.GetAsync(evvitorTenantId + "." + EvrolixConfigurationKeys.EVROLIX_URL);
 
             return result;
         }
 
         internal static async Task<List<string>> GetSearchFilterAttributeTypes(IConfigStore configStore, string evvitorTenantId)
         {
-            var result = await configStore.GetAsync(evvitorTenantId + ".9741E0CF4CD6480F9D3B2D72D95F5FB2_SEARCH_FILTER_ATTRIBUTE_TYPES");
+            var result = await configStore.GetAsync(evvitorTenantId + "." + EvrolixConfigurationKeys.SEARCH_FILTER_ATTRIBUTE_TYPES);
 
             return JsonConvert.DeserializeObject<List<string>>(result);
         }
@@ -155,14 +156,14 @@ namespace Evvitor.Service.SearchProxy.Evrolix.Models
 
             // Stops at the first failed removal, so later keys are kept; a tenant whose entries
             // are already gone returns false.
-            var result = await configStore.RemoveAsync(evvitorTenantId + ".9741E0CF4CD6480F9D3B2D72D95F5FB2_ID");
+            var result = await configStore.RemoveAsync(evvitorTenantId + "." + EvrolixConfigurationKeys.ID);
 
             if (!result)
             {
                 return false;
             }
 
-            result = await configStore.RemoveAsync(evvitorTenantId + ".9741E0CF4CD6480F9D3B2D72D95F5FB2_EVVITOR_TENANT_ID");
+            result = await configStore.RemoveAsync(evvitorTenantId + "." + EvrolixConfigurationKeys.EVVITOR_TENANT_ID);
 
             if (!result)
             {
@@ -176,14 +177,14 @@ namespace Evvitor.Service.SearchProxy.Evrolix.Models
                 return false;
             }
 
-            result = await configStore.RemoveAsync(evvitorTenantId + ".9741E0CF4CD6480F9D3B2D72D95F5FB2_EVROLIX_URL");
+            result = await configStore.RemoveAsync(evvitorTenantId + "." + EvrolixConfigurationKeys.EVROLIX_URL);
 
             if (!result)
             {
                 return false;
             }
 
-            result = await configStore.RemoveAsync(evvitorTenantId + ".9741E0CF4CD6480F9D3B2D72D95F5FB2_SEARCH_FILTER_ATTRIBUTE_TYPES");
+            result = await configStore.RemoveAsync(evvitorTenantId + "." + EvrolixConfigurationKeys.SEARCH_FILTER_ATTRIBUTE_TYPES);
 
             if (!result)
             {
