@@ -429,7 +429,7 @@ namespace Evvitor.Service.Evrolix
                         }
 
                         deletedCount += subQueue.Length;
-                        //and its sure now that we got an response without error so safely remove knwon documents
+                        //and its sure now that we got an response without error so safely remove known documents
                         foreach (var item in subQueue) {
                             _evrolixDocumentsExpectedToBeSentOnFullFetch[item.Id] = null;
                             queue.Remove(item);
@@ -557,7 +557,7 @@ namespace Evvitor.Service.Evrolix
                     doc.Fields.Add("_raw.aclallow", new List<string> { AclAllowString });
                 }
 
-                //note: contentid is derived from sub element and not context element, hence document persistance in evrolix can only be done if both ids are registered/added
+                //note: contentid is derived from sub element and not context element, hence document persistence in evrolix can only be done if both ids are registered/added
                 if (asChildItemReferencedElement) {
                     //only for context element
                     doc.Fields.Add("_raw.contentId", new List<string> { element.Id.ToString() });
@@ -653,7 +653,7 @@ namespace Evvitor.Service.Evrolix
         /// <summary>
         /// Gets the typed attribute value for a given language.
         /// </summary>
-        /// <typeparam name="T">Type to cover target attribute datatype e.g. int; comperable to out[T] in previous semantic.</typeparam>
+        /// <typeparam name="T">Type to cover target attribute datatype e.g. int; comparable to out[T] in previous semantic.</typeparam>
         /// <param name="attributes">The flattened dictionary of given attributes with language info per item on of element.</param>
         /// <param name="attributeName">The attribute name.</param>
         /// <param name="lcid">The lcid.</param>

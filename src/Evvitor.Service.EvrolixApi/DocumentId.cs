@@ -164,7 +164,7 @@ namespace Evvitor.Service.EvrolixApi
         /// </summary>
         /// <remarks>
         /// Should only be used if the <c>RawIdField</c> is corrupted and the ID needs to be restored.
-        /// Think about a database field accidently getting corrupted by an external process.
+        /// Think about a database field accidentally getting corrupted by an external process.
         /// Therefore, e.g., Evvitor itself is not expected to use this method.
         /// </remarks>
         /// <param name="id"></param>

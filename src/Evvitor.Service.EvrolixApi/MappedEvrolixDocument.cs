@@ -8,7 +8,7 @@ namespace Evvitor.Service.EvrolixApi
     /// This class is used to hold mapped values for converted or indexed Evvitor documents.
     ///
     /// During conversion the fields are enriched with Evvitor data.
-    /// Tue bodies are dropped or replaced with already extracted document contents.
+    /// The bodies are dropped or replaced with already extracted document contents.
     /// During deletion, both parts are dismissed but the field values are used to
     /// compute the final ID.
     /// </summary>

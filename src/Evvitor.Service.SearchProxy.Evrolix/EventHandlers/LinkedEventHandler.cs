@@ -21,7 +21,7 @@ namespace Evvitor.Service.SearchProxy.Evrolix.EventHandlers
         /// <summary>
         /// Constructor.
         /// </summary>
-        /// <param name="configStore">Passed Configure Stote.</param>
+        /// <param name="configStore">Passed config store.</param>
         public LinkedEventHandler(IConfigStore configStore)
         {
             // The store is required; a null value fails at construction rather than when the first

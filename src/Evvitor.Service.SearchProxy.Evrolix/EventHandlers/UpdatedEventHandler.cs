@@ -21,7 +21,7 @@ namespace Evvitor.Service.SearchProxy.Evrolix.EventHandlers
         /// <summary>
         /// Constructor.
         /// </summary>
-        /// <param name="configStore">Passed Configure Stote.</param>
+        /// <param name="configStore">Passed config store.</param>
         public UpdatedEventHandler(IConfigStore configStore)
         {
             _configStore = configStore ?? throw new ArgumentNullException(nameof(configStore));

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 namespace Evvitor.Service.SearchProxy.Evrolix.Models
 {
     /// <summary>
-    /// External Sytem Data Object.
+    /// External System Data Object.
     /// </summary>
     public class EvroLixExternalSystemData
     {
@@ -41,7 +41,7 @@ namespace Evvitor.Service.SearchProxy.Evrolix.Models
         /// <summary>
         /// Update config store settings.
         /// </summary>
-        /// <param name="configStore">Passed Configure Stote.</param>
+        /// <param name="configStore">Passed config store.</param>
         /// <returns>Result if config store set.</returns>
         public async Task<bool> UpdateConfigStoreSettingsAsync(IConfigStore configStore)
         {

@@ -21,7 +21,7 @@ namespace Evvitor.Service.SearchProxy.Evrolix.Models
         public string SearchTerm { get; set; }
 
         /// <summary>
-        /// Represents TanentKey field.
+        /// Represents TenantKey field.
         /// </summary>
         public string TenantKey { get; set; }
     }
