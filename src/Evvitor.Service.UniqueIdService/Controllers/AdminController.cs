@@ -49,12 +49,12 @@ namespace Evvitor.Service.UniqueIdService.Controllers {
         }
 
         bool TryGetHeader<T>(string name, out T value, Func<string, T> convert) {
-            string s_value = Request.Headers.TryGetValue($"symbioid-{name}", out StringValues values) ? values.FirstOrDefault() : null;
-            if (s_value == null) {
+            string text = Request.Headers.TryGetValue($"symbioid-{name}", out StringValues values) ? values.FirstOrDefault() : null;
+            if (text == null) {
                 value = default;
                 return false;
             }     
-            value = convert(s_value);
+            value = convert(text);
             return !EqualityComparer<T>.Default.Equals(value, default);
         }
 
